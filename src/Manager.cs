@@ -143,7 +143,8 @@ public class Manager : MonoBehaviour {
     /// </summary>
     void WazzappsAds_AdClosed ()
     {
-        continueBack ();
+        if (!mainMenu.activeSelf)
+            continueBack ();
     }
 
     /// <summary>
@@ -196,14 +197,16 @@ public class Manager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only swaps the sprite. The unlocked behaviour comes from the PlayerPrefs check in
-    /// emergencyStopDown.
+    /// Only swaps the sprite of the chosen cabin's button, to that cabin's own unlock. The unlocked
+    /// behaviour comes from the PlayerPrefs check in emergencyStopDown.
     /// </summary>
     void openEmergencyStop () {
-        if (PlayerPrefs.GetInt ("emergencystop1") == 1) {
+        if (cabinStop == null)
+            return;
+        if (choose == 1 && PlayerPrefs.GetInt ("emergencystop1") == 1) {
             cabinStop.GetComponent<Image> ().sprite = cabin1StopUnlock;
         }
-        if (PlayerPrefs.GetInt ("emergencystop2") == 1) {
+        if (choose == 2 && PlayerPrefs.GetInt ("emergencystop2") == 1) {
             cabinStop.GetComponent<Image> ().sprite = cabin2StopUnlock;
         }
     }
@@ -774,7 +777,7 @@ public class Manager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Needs the cabin references set by chooseStart. The hatch is snapped closed by its anchored
+    /// The cabin's controls are skipped while no cabin has been chosen. The hatch is snapped closed by its anchored
     /// position instead of by playing the close clip.
     /// </summary>
     public void continueBack()
@@ -788,10 +791,12 @@ public class Manager : MonoBehaviour {
         SFun.getChildGameObject (gameScreen, "Light").SetActive (false);
         terrainGen.GetComponent<TerrainGenerator>().destroyAll();
 
-        cabinLight.GetComponent<Image> ().sprite = cabinLightOff;
-        cabinLeftLock.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, 0));
-        cabinRightLock.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, 0));
-        cabinTop.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (0, 0);
+        if (cabinLight != null) {
+            cabinLight.GetComponent<Image> ().sprite = cabinLightOff;
+            cabinLeftLock.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, 0));
+            cabinRightLock.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, 0));
+            cabinTop.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (0, 0);
+        }
         mainMenu.SetActive (true);
         chooseMenu.SetActive (true);
 

@@ -158,10 +158,6 @@ namespace UnityEngine {
         internal Component copy () {
             return (Component)MemberwiseClone ();
         }
-
-        internal override void destroy () {
-            gameObject.components.Remove (this);
-        }
     }
 
     /// <summary>Positions and rotations are kept in world space; a parent only orders the hierarchy.</summary>
@@ -390,7 +386,7 @@ namespace UnityEngine {
     }
 
     public struct Bounds {
-        public Vector3 center, size;
+        public Vector3 size;
     }
 
     public static class Mathf {
@@ -587,7 +583,7 @@ namespace UnityEngine {
     public class SpriteRenderer : Behaviour {
         public Sprite sprite;
 
-        /// <summary>The world box of the sprite's rectangle after the object's scale and rotation.</summary>
+        /// <summary>The world box of the sprite's rectangle after the object's scale and rotation; only its size is kept.</summary>
         public Bounds bounds {
             get {
                 N.Vector3 min = new N.Vector3 (float.MaxValue), max = -min;
@@ -597,7 +593,7 @@ namespace UnityEngine {
                     min = N.Vector3.Min (min, corner);
                     max = N.Vector3.Max (max, corner);
                 }
-                return new Bounds { center = transform.position + Vector3.of ((min + max) / 2), size = Vector3.of (max - min) };
+                return new Bounds { size = Vector3.of (max - min) };
             }
         }
     }

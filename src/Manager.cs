@@ -777,8 +777,8 @@ public class Manager : MonoBehaviour {
     }
 
     /// <summary>
-    /// The cabin's controls are skipped while no cabin has been chosen. The hatch is snapped closed by its anchored
-    /// position instead of by playing the close clip.
+    /// The cabin's controls are skipped while no cabin has been chosen. The hatch is snapped closed
+    /// by its anchored position instead of by playing the close clip.
     /// </summary>
     public void continueBack()
     {

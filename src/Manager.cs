@@ -36,6 +36,7 @@ public class Manager : MonoBehaviour {
     bool    startBeep = true;
 
     Vector3 camStartPosition;
+    Quaternion camStartRotation;
     Vector3 targetCam;
 
     int     speedLevel = 15;
@@ -102,8 +103,9 @@ public class Manager : MonoBehaviour {
         StartCoroutine (WazzStartAdCor);
 
         googleAnalytics.StartSession();
-        // Captured once so Reset can always return the train and camera to this point.
+        // Captured once so Reset can always return the train and camera to this point and heading.
         camStartPosition = this.gameObject.transform.position;
+        camStartRotation = this.gameObject.transform.rotation;
 
         // The mapping depends on component order on this object: music at index 0 through the
         // running sound at 7. Reordering the AudioSources in the inspector swaps every sound.
@@ -838,6 +840,7 @@ public class Manager : MonoBehaviour {
             runS.Stop ();
         }
         this.gameObject.transform.position = camStartPosition;
+        this.gameObject.transform.rotation = camStartRotation;
         stopBrake = false;
         leftLever = false;
         rightLever = false;

@@ -17,8 +17,8 @@ public class OpenTrain : MonoBehaviour {
     public delegate void UnityAdsCallback <T>(T value);
 
     /// <summary>
-    /// Shows "rewardedVideoZone" if it is ready. The result callback passes true only for Finished,
-    /// and false for Skipped or Failed.
+    /// Shows "rewardedVideoZone" if it is ready. The result callback runs once: true only for
+    /// Finished, and false for Skipped, Failed or a zone that is not ready.
     /// </summary>
     public static void showAd (UnityAdsCallback<bool> onVideoPlayed ) {
         string zone = "rewardedVideoZone";
@@ -38,8 +38,9 @@ public class OpenTrain : MonoBehaviour {
                 }
             }
         };
-        onVideoPlayed(false);
         if (Advertisement.isReady(zone))
             Advertisement.Show (zone, options);
+        else
+            onVideoPlayed(false);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -88,6 +89,10 @@ public class JobTests {
         run ("chooseTwo");
         Assert.Contains ("[cabin 2]", game.status ());
         Assert.Contains ("scenery 50 terrain 0 hints 2 ", game.status ());
+        List<bool> results = new List<bool> ();
+        answer ("watched\n");
+        OpenTrain.showAd (result => results.Add (result));
+        Assert.Equal (new[] { true }, results);
     }
 
     [Fact]
@@ -223,7 +228,7 @@ public class JobTests {
     [Fact]
     public void backResetsTheRunThroughAnAdAndEscapeOnTheMenuQuits () {
         launch ();
-        run ("wait 2", "StartGame", "chooseOne", "lightButton", "leftLockClick", "hold w 3", "escape");
+        run ("wait 2", "StartGame", "chooseOne", "lightButton", "leftLockClick", "hold w 3", "hold a 1", "escape");
         Assert.Equal ("[main menu] speed 0.00 z 0.0 yaw 0.0 | speedometer 0 tacho 0 | light off | locks 0/0 hatch - | stop stop_button | music soundOn sound soundOn | scenery 0 terrain 0 hints 0 | adv shown", game.status ());
         Assert.Equal (2, printed ("[AdMob]"));
         run ("wait 30", "StartGame", "chooseOne", "Back");

@@ -95,7 +95,7 @@ public class Manager : MonoBehaviour {
     void Start () {
 
         Wazzapps.WazzappsAds.AdClosed += WazzappsAds_AdClosed;
-        Wazzapps.WazzappsAds.ButtonLoaded += WazzapsAds_ButtonLoaded;
+        Wazzapps.WazzappsAds.ButtonLoaded += WazzappsAds_ButtonLoaded;
 
         Wazzapps.WazzappsAds.LoadButton();
 
@@ -129,7 +129,7 @@ public class Manager : MonoBehaviour {
     /// Builds a full-texture sprite with a centre pivot. The static flag lets continueBack show the
     /// "adv" button only after this has run.
     /// </summary>
-    void WazzapsAds_ButtonLoaded ()
+    void WazzappsAds_ButtonLoaded ()
     {
         advText.text = WazzappsAds.SeeAlsoButton.Text;
         Texture2D texture = WazzappsAds.SeeAlsoButton.Texture;

@@ -192,9 +192,6 @@ public class Manager : MonoBehaviour {
                 PlayerPrefs.SetInt ("emergencystop"+choose, 1);
                 openEmergencyStop ();
             }
-            else
-            {
-            }
         });
     }
 
@@ -245,9 +242,6 @@ public class Manager : MonoBehaviour {
                 PlayerPrefs.SetInt ("choose2", 1);
                 openChoose ();
             }
-            else
-            {
-            }
         });
     }
 
@@ -269,8 +263,8 @@ public class Manager : MonoBehaviour {
         SFun.getChildGameObject (gameMenu, "cabin"+ch).SetActive (true);
 
         if (PlayerPrefs.GetInt ("tutor1") == 0) {
-            this.GetComponent<Tutorial> ().showTutor (1, this.GetComponent<Tutorial> ().tutorText[0], "cabin"+ch, "leftcat", (int)(Screen.width * 1));
-            this.GetComponent<Tutorial> ().showTutor (1, this.GetComponent<Tutorial> ().tutorText[0], "cabin"+ch, "rightcat", (int)(Screen.width * 1));
+            this.GetComponent<Tutorial> ().showTutor (1, this.GetComponent<Tutorial> ().tutorText[0], "cabin"+ch, "leftcat", Screen.width);
+            this.GetComponent<Tutorial> ().showTutor (1, this.GetComponent<Tutorial> ().tutorText[0], "cabin"+ch, "rightcat", Screen.width);
         }
 
         cabinLeftLock = SFun.getChildGameObject (SFun.getChildGameObject (gameMenu, "cabin"+ch), "leftlock");
@@ -325,7 +319,7 @@ public class Manager : MonoBehaviour {
         if (randomObject >= objects.Count) {
             randomObject = objects.Count - 1;
         }
-        GameObject addObj = (GameObject)Instantiate (newObject, position, Quaternion.identity);
+        GameObject addObj = Instantiate (newObject, position, Quaternion.identity);
         // Reparenting keeps the world size by changing localScale. Setting it back to 1 makes the
         // sprite take on the gameScreen scale.
         addObj.transform.parent = gameScreen.transform;

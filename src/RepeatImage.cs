@@ -17,11 +17,11 @@ public class RepeatImage : MonoBehaviour {
                                    sprite.bounds.size.y / transform.localScale.y,
                                    sprite.bounds.size.z / transform.localScale.z);
         GameObject bg = new GameObject ();
-        SpriteRenderer bgP = bg.AddComponent<SpriteRenderer>();
+        SpriteRenderer bgRenderer = bg.AddComponent<SpriteRenderer>();
 
         bg.transform.position = transform.position;
         bg.transform.rotation = transform.rotation;
-        bgP.sprite = sprite.sprite;
+        bgRenderer.sprite = sprite.sprite;
 
         GameObject imageNew;
 

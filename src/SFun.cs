@@ -21,14 +21,14 @@ public class SFun  {
     {
         if (sprite.rect.width != sprite.texture.width)
         {
-            Texture2D newText = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height);
+            Texture2D newTexture = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height);
             Color[] newColors = sprite.texture.GetPixels((int)sprite.textureRect.x,
                                                          (int)sprite.textureRect.y,
                                                          (int)sprite.textureRect.width,
                                                          (int)sprite.textureRect.height);
-            newText.SetPixels(newColors);
-            newText.Apply();
-            return newText;
+            newTexture.SetPixels(newColors);
+            newTexture.Apply();
+            return newTexture;
         }
         else
             return sprite.texture;
@@ -65,9 +65,7 @@ public class SFun  {
             return true;
         else
         {
-            long temp = Convert.ToInt64(PlayerPrefs.GetString("wazzad_showtime"));
-
-            DateTime oldDate = DateTime.FromBinary(temp);
+            DateTime oldDate = DateTime.FromBinary(Convert.ToInt64(PlayerPrefs.GetString("wazzad_showtime")));
 
             long result = (long)currentDate.Subtract(oldDate).TotalMinutes;
 

@@ -417,7 +417,7 @@ public class Manager : MonoBehaviour {
             }
         }
 
-        #region move tain and camera
+        #region move train and camera
 
         // W/A/D/S mirror the two on-screen levers. A or D holds a single lever, which turns the
         // train. These are polled every frame, so a held key overrides the lever buttons.
